@@ -20,7 +20,7 @@ namespace Brarovo.Framework.Common.Helpers {
         public static TResult CallWithClient<TResult, TClient, TService>(TClient client, Func<TClient, TResult> func, string login, string password)
             where TClient : ClientBase<TService>
             where TService : class {
-            var aborted = false;
+            var closed = false;
             try {
                 Trace.TraceInformation("Try call remote service: {0}", client.Endpoint.Address);
                 // Credentials are set only when a login is given; a null password is still
@@ -33,7 +33,7 @@ namespace Brarovo.Framework.Common.Helpers {
                 // Without this condition closing client wasn't finished correctly.
                 if( client.State != CommunicationState.Faulted ) {
                     client.Close();
-                    aborted = true;
+                    closed = true;
                 }
                 return result;
             } catch( Exception e ) {
@@ -45,7 +45,7 @@ namespace Brarovo.Framework.Common.Helpers {
                 // The flag is set only after Close returns, so the client is aborted whenever the
                 // call threw, Close threw, or the channel was left faulted; Close on a faulted
                 // channel would throw instead of releasing it.
-                if( !aborted ) {
+                if( !closed ) {
                     client.Abort();
                 }
             }
@@ -60,7 +60,7 @@ namespace Brarovo.Framework.Common.Helpers {
         public static void RunWithClient<TClient, TService>(TClient client, Action<TClient> action, string login, string password)
             where TClient : ClientBase<TService>
             where TService : class {
-            var aborted = false;
+            var closed = false;
             try {
                 Trace.TraceInformation("Try call remote service: {0}", client.Endpoint.Address);
                 if( login != null && client.ClientCredentials != null ) {
@@ -71,13 +71,13 @@ namespace Brarovo.Framework.Common.Helpers {
                 // A faulted channel is not closed here, so the finally block aborts it.
                 if( client.State != CommunicationState.Faulted ) {
                     client.Close();
-                    aborted = true;
+                    closed = true;
                 }
             } catch( Exception e ) {
                 Trace.TraceError("Remote call failed. {0}", e);
                 throw;
             } finally {
-                if( !aborted ) {
+                if( !closed ) {
                     client.Abort();
                 }
             }
